@@ -1,0 +1,5 @@
+namespace TelteZo.Desktop;
+
+public partial class Form1 : Form
+{
+}
