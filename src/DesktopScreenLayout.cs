@@ -91,7 +91,7 @@ public sealed record DesktopScreenSlot
 
     public string WorkspaceKey { get; init; } = "dashboard";
 
-    public string Url { get; init; } = "https://cloud.fleet-office.example/admin/dashboard.php";
+    public string Url { get; init; } = "https://cloud.vehicle-portal.example/admin/dashboard.php";
 
     public string MonitorDeviceName { get; init; } = string.Empty;
 
@@ -117,7 +117,7 @@ public sealed record DesktopScreenSlot
     {
         if (string.IsNullOrWhiteSpace(url))
         {
-            return "https://cloud.fleet-office.example/admin/dashboard.php";
+            return "https://cloud.vehicle-portal.example/admin/dashboard.php";
         }
 
         // A URL rejected by the internal URL policy with InvalidOperationException falls back to
@@ -128,7 +128,7 @@ public sealed record DesktopScreenSlot
         }
         catch (InvalidOperationException)
         {
-            return "https://cloud.fleet-office.example/admin/dashboard.php";
+            return "https://cloud.vehicle-portal.example/admin/dashboard.php";
         }
     }
 

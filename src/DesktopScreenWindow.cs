@@ -205,7 +205,7 @@ public sealed class DesktopScreenWindow : Form
             return;
         }
 
-        if (string.Equals(failedUrl, "https://cloud.vehicleops.example/desktop/offline", StringComparison.OrdinalIgnoreCase))
+        if (string.Equals(failedUrl, DesktopOfflinePage.OfflinePageUrl, StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -227,7 +227,7 @@ public sealed class DesktopScreenWindow : Form
             }
 
             UpdateLoadingState(false);
-            _browser.LoadHtml(offlineHtml, "https://cloud.vehicleops.example/desktop/offline");
+            _browser.LoadHtml(offlineHtml, DesktopOfflinePage.OfflinePageUrl);
         });
     }
 
@@ -248,7 +248,7 @@ public sealed class DesktopScreenWindow : Form
             return;
         }
 
-        if (string.Equals(args.FailedUrl, "https://cloud.vehicleops.example/desktop/offline", StringComparison.OrdinalIgnoreCase))
+        if (string.Equals(args.FailedUrl, DesktopOfflinePage.OfflinePageUrl, StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -267,7 +267,7 @@ public sealed class DesktopScreenWindow : Form
             }
 
             UpdateLoadingState(false);
-            _browser.LoadHtml(offlineHtml, "https://cloud.vehicleops.example/desktop/offline");
+            _browser.LoadHtml(offlineHtml, DesktopOfflinePage.OfflinePageUrl);
         });
     }
 

@@ -43,20 +43,20 @@ public sealed record DesktopScreenWorkspace(
 
     private static readonly IReadOnlyList<DesktopScreenWorkspace> PresetList =
     [
-        new("dashboard", "Main Dashboard", "https://cloud.vehicleops.example/admin/dashboard.php"),
-        new("fleet", "Fleet Dashboard", "https://cloud.vehicleops.example/admin/fleet_health.php"),
-        new("command-map", "Fleet Command Map", "https://cloud.vehicleops.example/admin/fleet_command_map.php"),
-        new("maintenance", "Maintenance Dashboard", "https://cloud.vehicleops.example/admin/maintenance_dashboard.php"),
-        new("service-records", "Service Records", "https://cloud.vehicleops.example/admin/service_records.php"),
-        new("fuel", "Fuel Management", "https://cloud.vehicleops.example/admin/fuel_management.php"),
-        new("daily-trips", "Daily Trip Reports", "https://cloud.vehicleops.example/admin/daily_trip_reports.php"),
-        new("reports", "Reports", "https://cloud.vehicleops.example/admin/reports.php"),
-        new("driver-management", "Driver Management", "https://cloud.vehicleops.example/admin/driver_management.php"),
-        new("dqf-documents", "DQF Documents", "https://cloud.vehicleops.example/admin/dqf_documents.php"),
-        new("compliance", "Compliance Vault", "https://cloud.vehicleops.example/admin/compliance_vault.php"),
-        new("team-chat", "Team Chat", "https://cloud.vehicleops.example/admin/chat.php"),
-        new("help-center", "Help Center", "https://help.vehicleops.example/"),
-        new("system-operations", "System Operations", "https://cloud.vehicleops.example/system/index.php", SysopOnly: true),
-        new("custom", "Custom PRIVETIX Fleet URL", "https://cloud.vehicleops.example/admin/dashboard.php")
+        new("dashboard", "Main Dashboard", "https://cloud.vehicle-portal.example/admin/dashboard.php"),
+        new("fleet", "Fleet Dashboard", "https://cloud.vehicle-portal.example/admin/fleet_health.php"),
+        new("command-map", "Fleet Command Map", "https://cloud.vehicle-portal.example/admin/fleet_command_map.php"),
+        new("maintenance", "Maintenance Dashboard", "https://cloud.vehicle-portal.example/admin/maintenance_dashboard.php"),
+        new("service-records", "Service Records", "https://cloud.vehicle-portal.example/admin/service_records.php"),
+        new("fuel", "Fuel Management", "https://cloud.vehicle-portal.example/admin/fuel_management.php"),
+        new("daily-trips", "Daily Trip Reports", "https://cloud.vehicle-portal.example/admin/daily_trip_reports.php"),
+        new("reports", "Reports", "https://cloud.vehicle-portal.example/admin/reports.php"),
+        new("driver-management", "Driver Management", "https://cloud.vehicle-portal.example/admin/driver_management.php"),
+        new("dqf-documents", "DQF Documents", "https://cloud.vehicle-portal.example/admin/dqf_documents.php"),
+        new("compliance", "Compliance Vault", "https://cloud.vehicle-portal.example/admin/compliance_vault.php"),
+        new("team-chat", "Team Chat", "https://cloud.vehicle-portal.example/admin/chat.php"),
+        new("help-center", "Help Center", "https://help.vehicle-portal.example/"),
+        new("system-operations", "System Operations", "https://cloud.vehicle-portal.example/system/index.php", SysopOnly: true),
+        new("custom", "Custom PRIVETIX Fleet URL", "https://cloud.vehicle-portal.example/admin/dashboard.php")
     ];
 }

@@ -49,8 +49,8 @@ public sealed class DesktopUpdateInstaller
         using (var response = await _httpClient.GetAsync(installerUri, HttpCompletionOption.ResponseHeadersRead, cancellationToken))
         {
             response.EnsureSuccessStatusCode();
-            await using var input = await response.Content.ReadAsStreamAsync(cancellationToken);
-            await using var output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.None);
+            using var input = await response.Content.ReadAsStreamAsync(cancellationToken);
+            using var output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.None);
             // The Content-Length header wins when positive; otherwise the metadata file size is
             // used, and with neither the total stays null and progress reports 0 percent.
             long? totalBytes = response.Content.Headers.ContentLength is > 0 ? response.Content.Headers.ContentLength : (update.FileSize > 0 ? update.FileSize : null);
@@ -105,8 +105,8 @@ public sealed class DesktopUpdateInstaller
         using (var response = await _httpClient.GetAsync(patchUri, HttpCompletionOption.ResponseHeadersRead, cancellationToken))
         {
             response.EnsureSuccessStatusCode();
-            await using var input = await response.Content.ReadAsStreamAsync(cancellationToken);
-            await using var output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.None);
+            using var input = await response.Content.ReadAsStreamAsync(cancellationToken);
+            using var output = new FileStream(tempPath, FileMode.Create, FileAccess.Write, FileShare.None);
             // The Content-Length header wins when positive; otherwise the metadata file size is
             // used, and with neither the total stays null and progress reports 0 percent.
             long? totalBytes = response.Content.Headers.ContentLength is > 0 ? response.Content.Headers.ContentLength : (patch.FileSize > 0 ? patch.FileSize : null);
@@ -133,7 +133,7 @@ public sealed class DesktopUpdateInstaller
         Directory.CreateDirectory(stageDirectory);
         // Extraction runs into a directory emptied just above, so no files left over from an
         // earlier staging of the same package can be picked up by the manifest checks below.
-        ZipFile.ExtractToDirectory(finalPath, stageDirectory, overwriteFiles: true);
+        ZipFile.ExtractToDirectory(finalPath, stageDirectory);
         // The manifest is read from the extracted package and compared with the selected metadata
         // before any file hash is checked, so a package for another channel or build pair fails
         // early.

@@ -288,7 +288,7 @@ public sealed class DesktopUploadQueue
         if (!File.Exists(_manifestPath))
             return [];
 
-        await using var stream = File.OpenRead(_manifestPath);
+        using var stream = File.OpenRead(_manifestPath);
         var items = await JsonSerializer.DeserializeAsync<List<DesktopUploadQueueItem>>(stream, JsonOptions, cancellationToken);
         return items ?? [];
     }
@@ -309,7 +309,7 @@ public sealed class DesktopUploadQueue
         // The manifest is written to a sibling temp file and then moved over queue.json. A crash
         // mid-write leaves the previous manifest intact rather than a truncated one.
         var tempPath = _manifestPath + ".tmp";
-        await using (var stream = File.Create(tempPath))
+        using (var stream = File.Create(tempPath))
         {
             await JsonSerializer.SerializeAsync(stream, pruned, JsonOptions, cancellationToken);
         }

@@ -24,12 +24,12 @@ public partial class Form1 : Form
 
     private void systemOperationsToolStripMenuItem_Click(object sender, EventArgs e)
     {
-        OpenInternalUrl("https://cloud.teltezo.example/system/index.php");
+        OpenInternalUrl(DesktopBrowserPolicy.SystemOperationsUrl);
     }
 
     private void userProfileToolStripMenuItem_Click(object sender, EventArgs e)
     {
-        OpenInternalUrl("https://cloud.teltezo.example/admin/profile.php");
+        OpenInternalUrl(DesktopBrowserPolicy.UserProfileUrl);
     }
 
     private async void btnOpenUpdate_Click(object sender, EventArgs e)
@@ -181,11 +181,11 @@ public partial class Form1 : Form
                 SaveMultiScreenLayout(layoutForm.ScreenLayout);
                 // The layout is saved before it is opened, so the open step reads the layout just
                 // chosen.
-                OpenSavedMultiScreenLayout(showErrors: false);
+                OpenSavedMultiScreenLayout();
                 txtResponse.Text = "Multi-screen layout saved and opened.";
                 break;
             case DesktopMultiScreenLayoutAction.Restore:
-                OpenSavedMultiScreenLayout(showErrors: false);
+                OpenSavedMultiScreenLayout();
                 txtResponse.Text = "Saved multi-screen layout restored.";
                 break;
             case DesktopMultiScreenLayoutAction.BringAllToPrimary:
@@ -268,7 +268,7 @@ public partial class Form1 : Form
 
     private async void chatPollTimer_Tick(object? sender, EventArgs e)
     {
-        await UpdateChatAwarenessAsync(openAlertWindow: true);
+        await UpdateChatAwarenessAsync(allowNotify: true);
     }
 
     private void chatNotifyIcon_BalloonTipClicked(object? sender, EventArgs e)
@@ -285,17 +285,17 @@ public partial class Form1 : Form
 
     private void btnBackToLogin_Click(object sender, EventArgs e)
     {
-        ShowLoginPanel();
+        ShowLoginOverlay();
     }
 
     private void btnFuelReceiptsBackToLogin_Click(object sender, EventArgs e)
     {
-        ShowLoginPanel();
+        ShowLoginOverlay();
     }
 
     private void btnInvoiceReceivingBackToLogin_Click(object sender, EventArgs e)
     {
-        ShowLoginPanel();
+        ShowLoginOverlay();
     }
 
     private void btnCloseServerSettingsPanel_Click(object sender, EventArgs e)
@@ -399,7 +399,7 @@ public partial class Form1 : Form
         switch (keyData)
         {
             case Keys.Control | Keys.H:
-                OpenInternalUrl("https://cloud.teltezo.example/admin/dashboard.php");
+                OpenInternalUrl(DesktopBrowserPolicy.HomeUrl);
                 return true;
             case Keys.Control | Keys.L:
                 ShowWebsiteLoginDialog();
@@ -428,7 +428,7 @@ public partial class Form1 : Form
                 openCurrentPageExternallyToolStripMenuItem_Click(this, EventArgs.Empty);
                 return true;
             case Keys.Control | Keys.U:
-                _ = CheckForUpdatesAsync(showMessage: true, forceLoginRefresh: true);
+                _ = CheckForUpdatesAsync(automatic: true, manual: true);
                 return true;
             case Keys.Control | Keys.Oemcomma:
                 ShowServerSettingsPanel();
@@ -437,9 +437,9 @@ public partial class Form1 : Form
                 ShowMultiScreenLayoutDialog();
                 return true;
             case Keys.Control | Keys.Shift | Keys.R:
-                OpenSavedMultiScreenLayout(showErrors: false);
+                OpenSavedMultiScreenLayout();
                 // The status text is set right after the call, whether or not a saved layout
-                // actually opened, since errors are suppressed with showErrors: false.
+                // actually opened.
                 txtResponse.Text = "Saved multi-screen layout restored.";
                 return true;
             case Keys.Control | Keys.Shift | Keys.Home:
@@ -802,13 +802,13 @@ public partial class Form1 : Form
 
     private async void btnClearInvoiceScans_Click(object sender, EventArgs e)
     {
-        await ClearPendingInvoiceScansAsync(showInactiveMessage: true);
+        await ClearPendingInvoiceScansAsync(deleteFiles: true);
         txtResponse.Text = "Pending invoice scans cleared.";
     }
 
     private async void btnClearFuelReceiptScans_Click(object sender, EventArgs e)
     {
-        await ClearPendingFuelReceiptScansAsync(showInactiveMessage: true);
+        await ClearPendingFuelReceiptScansAsync(deleteFiles: true);
         txtResponse.Text = "Pending fuel receipt scans cleared.";
     }
 

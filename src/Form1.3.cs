@@ -38,7 +38,7 @@ public partial class Form1 : Form
             }
 
             var client = new DesktopApiClient(_settings);
-            var response = await client.GetChatThreadsAsync(token.Token);
+            var response = await client.GetChatThreadsAsync(token.Token, CancellationToken.None);
             if (!response.Ok)
             {
                 // A failed response leaves the previous counts and primed state unchanged, so the
@@ -314,7 +314,7 @@ public partial class Form1 : Form
             SaveCurrentSettings();
 
             var client = new DesktopApiClient(_settings);
-            var status = await client.ValidateTokenAsync(token.Token);
+            var status = await client.ValidateTokenAsync(token.Token, CancellationToken.None);
             SetTokenIndicator(status.Ok, status.Ok ? "Connected" : "Token failed");
             // On failure the sysop menu is hidden, so a rejected token never leaves elevated menu
             // items visible.
@@ -359,7 +359,7 @@ public partial class Form1 : Form
             // This list is shared with the diagnostics view, which falls back to it when
             // enumeration fails. If GetDevicesAsync throws after Clear, the list stays empty.
             _scannerDevices.Clear();
-            _scannerDevices.AddRange(await _scannerService.GetDevicesAsync());
+            _scannerDevices.AddRange(await _scannerService.GetDevicesAsync(CancellationToken.None));
             cboScannerDevices.Items.Clear();
 
             foreach (var device in _scannerDevices)
@@ -393,7 +393,7 @@ public partial class Form1 : Form
 
         try
         {
-            var devices = await _scannerService.GetDevicesAsync();
+            var devices = await _scannerService.GetDevicesAsync(CancellationToken.None);
             cboInvoiceScannerDevices.Items.Clear();
 
             foreach (var device in devices)
@@ -427,7 +427,7 @@ public partial class Form1 : Form
 
         try
         {
-            var devices = await _scannerService.GetDevicesAsync();
+            var devices = await _scannerService.GetDevicesAsync(CancellationToken.None);
             cboDqfScannerDevices.Items.Clear();
 
             foreach (var device in devices)
@@ -474,7 +474,7 @@ public partial class Form1 : Form
             var previousDocumentId = (cboDqfDocumentTypes.SelectedItem as DesktopDqfDocumentOption)?.Id ?? 0;
 
             var client = new DesktopApiClient(_settings);
-            var response = await client.GetDqfDocumentOptionsAsync(token.Token);
+            var response = await client.GetDqfDocumentOptionsAsync(token.Token, CancellationToken.None);
             if (!response.Ok)
             {
                 throw new InvalidOperationException(string.IsNullOrWhiteSpace(response.Error)
@@ -597,7 +597,7 @@ public partial class Form1 : Form
     {
         // The persistent queue is cleared first and the in-memory list afterwards. If the queue
         // clear throws, the list still shows the items that were not removed.
-        await _uploadQueue.ClearActiveAsync(DesktopUploadWorkflow.FuelReceipt, deleteFiles);
+        await _uploadQueue.ClearActiveAsync(DesktopUploadWorkflow.FuelReceipt, deleteFiles, CancellationToken.None);
         _pendingFuelReceiptScans.Clear();
         RefreshPendingFuelReceiptList();
         await RefreshUploadQueueStatusAsync();
@@ -617,7 +617,7 @@ public partial class Form1 : Form
 
     private async Task ClearPendingInvoiceScansAsync(bool deleteFiles)
     {
-        await _uploadQueue.ClearActiveAsync(DesktopUploadWorkflow.InvoiceReceiving, deleteFiles);
+        await _uploadQueue.ClearActiveAsync(DesktopUploadWorkflow.InvoiceReceiving, deleteFiles, CancellationToken.None);
         _pendingInvoiceScans.Clear();
         RefreshPendingInvoiceList();
         await RefreshUploadQueueStatusAsync();
@@ -637,7 +637,7 @@ public partial class Form1 : Form
 
     private async Task ClearPendingDqfScansAsync(bool deleteFiles)
     {
-        await _uploadQueue.ClearActiveAsync(DesktopUploadWorkflow.DqfDocument, deleteFiles);
+        await _uploadQueue.ClearActiveAsync(DesktopUploadWorkflow.DqfDocument, deleteFiles, CancellationToken.None);
         _pendingDqfScans.Clear();
         RefreshPendingDqfList();
         await RefreshUploadQueueStatusAsync();
@@ -722,7 +722,7 @@ public partial class Form1 : Form
 
         try
         {
-            devices = await _scannerService.GetDevicesAsync();
+            devices = await _scannerService.GetDevicesAsync(CancellationToken.None);
             _scannerDevices.Clear();
             _scannerDevices.AddRange(devices);
         }

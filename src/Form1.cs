@@ -215,8 +215,8 @@ public partial class Form1 : Form
         Shown += async (_, _) =>
         {
             await ReloadUploadQueuesAsync();
-            await ValidateInstalledTokenAsync(showErrors: false);
-            await UpdateChatAwarenessAsync();
+            await ValidateInstalledTokenAsync(userInitiated: false);
+            await UpdateChatAwarenessAsync(allowNotify: false);
             chatPollTimer.Start();
             await CheckForUpdatesAsync(automatic: false, manual: false);
             // The saved multi-screen layout opens last, after token validation and the update
@@ -385,7 +385,7 @@ public partial class Form1 : Form
             var installedPath = DesktopTokenFile.InstallFrom(dialog.FileName);
             txtTokenPath.Text = installedPath;
             txtResponse.Text = "Token file installed. Validating...";
-            await ValidateInstalledTokenAsync(showErrors: true);
+            await ValidateInstalledTokenAsync(userInitiated: true);
         }
         catch (Exception ex)
         {
@@ -410,7 +410,7 @@ public partial class Form1 : Form
 
     private void homeToolStripMenuItem_Click(object? sender, EventArgs e)
     {
-        OpenInternalUrl("https://cloud.portal.example/admin/dashboard.php");
+        OpenInternalUrl(DesktopBrowserPolicy.HomeUrl);
     }
 
     private async void openLoginToolStripMenuItem_Click(object? sender, EventArgs e)
@@ -423,7 +423,7 @@ public partial class Form1 : Form
         // The sysop menu is reset before leaving, since the portal logout page ends the web
         // session.
         UpdateSysopMenuVisibility();
-        OpenInternalUrl("https://cloud.portal.example/admin/logout.php");
+        OpenInternalUrl(DesktopBrowserPolicy.LogoutUrl);
     }
 
     private async Task ShowWebsiteLoginDialog()
@@ -557,7 +557,7 @@ public partial class Form1 : Form
         txtTokenPath.Text = installedPath;
         // Errors are suppressed here because the login flow reports its own outcome in txtResponse
         // right after this call.
-        await ValidateInstalledTokenAsync(showErrors: false);
+        await ValidateInstalledTokenAsync(userInitiated: false);
     }
 
     private async void importTokenToolStripMenuItem_Click(object? sender, EventArgs e)
@@ -567,7 +567,7 @@ public partial class Form1 : Form
 
     private async void validateTokenToolStripMenuItem_Click(object? sender, EventArgs e)
     {
-        await ValidateInstalledTokenAsync(showErrors: true);
+        await ValidateInstalledTokenAsync(userInitiated: true);
     }
 
     private void browserBackToolStripMenuItem_Click(object? sender, EventArgs e)

@@ -22,7 +22,7 @@ public sealed class HelpCenterForm : Form
         var status = new StatusStrip();
         status.Items.Add(_statusLabel);
 
-        _browser = new ChromiumWebBrowser("https://help.portal.example/")
+        _browser = new ChromiumWebBrowser(DesktopBrowserPolicy.HelpCenterUrl)
         {
             Dock = DockStyle.Fill,
             RequestHandler = new DesktopBrowserRequestHandler(openExternalUrl),
@@ -35,7 +35,7 @@ public sealed class HelpCenterForm : Form
             if (IsDisposed) return;
             BeginInvoke(new Action(() =>
             {
-                _statusLabel.Text = args.IsLoading ? "Loading Help Center" : "https://help.portal.example/";
+                _statusLabel.Text = args.IsLoading ? "Loading Help Center" : DesktopBrowserPolicy.HelpCenterUrl;
             }));
         };
 
@@ -61,7 +61,7 @@ public sealed class HelpCenterForm : Form
         }
         catch
         {
-            _browser.Load("https://help.portal.example/");
+            _browser.Load(DesktopBrowserPolicy.HelpCenterUrl);
         }
     }
 }

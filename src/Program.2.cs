@@ -239,7 +239,7 @@ public sealed record DesktopTokenFile
     private static byte[] Compress(byte[] bytes)
     {
         using var output = new MemoryStream();
-        using (var gzip = new GZipStream(output, CompressionLevel.SmallestSize, leaveOpen: true))
+        using (var gzip = new GZipStream(output, CompressionLevel.Optimal, leaveOpen: true))
         {
             gzip.Write(bytes, 0, bytes.Length);
         }

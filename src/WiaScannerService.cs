@@ -17,9 +17,7 @@ public sealed class WiaScannerService
         return Task.Run<IReadOnlyList<DesktopScannerDevice>>(() =>
         {
             cancellationToken.ThrowIfCancellationRequested();
-            var manager = Activator.CreateInstance(Type.GetTypeFromProgID("WIA.DeviceManager") ?? throw new InvalidOperationException("Windows Image Acquisition is not available on this workstation."))
-                          ?? throw new InvalidOperationException("Windows Image Acquisition could not be started.");
-            dynamic deviceManager = manager;
+            dynamic deviceManager = CreateDeviceManager();
             var devices = new List<DesktopScannerDevice>();
             foreach (dynamic info in deviceManager.DeviceInfos)
             {
@@ -91,9 +89,7 @@ public sealed class WiaScannerService
 
     private static dynamic Connect(string deviceId)
     {
-        var manager = Activator.CreateInstance(Type.GetTypeFromProgID("WIA.DeviceManager") ?? throw new InvalidOperationException("Windows Image Acquisition is not available on this workstation."))
-                      ?? throw new InvalidOperationException("Windows Image Acquisition could not be started.");
-        dynamic deviceManager = manager;
+        dynamic deviceManager = CreateDeviceManager();
         foreach (dynamic info in deviceManager.DeviceInfos)
         {
             // The ID is matched case-insensitively. A device unplugged since listing ends in the
@@ -103,6 +99,20 @@ public sealed class WiaScannerService
         }
 
         throw new InvalidOperationException("Selected scanner is no longer available.");
+    }
+
+    private static object CreateDeviceManager()
+    {
+        try
+        {
+            return Activator.CreateInstance(Type.GetTypeFromProgID("WIA.DeviceManager") ?? throw new InvalidOperationException("Windows Image Acquisition is not available on this workstation."))
+                   ?? throw new InvalidOperationException("Windows Image Acquisition could not be started.");
+        }
+        catch (NotImplementedException)
+        {
+            // Mono cannot activate COM, so the WIA stand-in built beside the app takes its place.
+            return Activator.CreateInstance(Type.GetType("WIA.DeviceManager, WIA", true));
+        }
     }
 
     private static string? WiaPropertyValue(dynamic properties, string name)
