@@ -259,9 +259,9 @@ public partial class Form1 : Form
     }
 
     /// <summary>
-    /// This builds a fresh settings record from the controls. The username memory and multi-screen
-    /// layout have no controls on this form, so they are carried over from the current _settings
-    /// instead of being reset.
+    /// This builds a fresh settings record from the controls. The username memory, the update feed
+    /// and the multi-screen layout have no controls on this form, so they are carried over from the
+    /// current _settings instead of being reset.
     /// </summary>
     private DesktopServiceSettings SettingsFromForm()
     {
@@ -273,6 +273,8 @@ public partial class Form1 : Form
             LocalDevUrl = txtLocalDevUrl.Text.Trim(),
             WorkstationName = string.IsNullOrWhiteSpace(txtWorkstation.Text) ? Environment.MachineName : txtWorkstation.Text.Trim(),
             UpdateChannel = (cboUpdateChannel.SelectedItem?.ToString() ?? "release").Trim(),
+            UpdateBaseUrl = _settings.UpdateBaseUrl,
+            UpdatePath = _settings.UpdatePath,
             RememberLastUsername = _settings.RememberLastUsername,
             LastUsername = _settings.LastUsername,
             FuelReceiptScannerName = SelectedScannerName(cboScannerDevices),

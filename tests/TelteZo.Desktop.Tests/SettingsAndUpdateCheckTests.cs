@@ -19,7 +19,7 @@ public class SettingsAndUpdateCheckTests
                     new DesktopScreenSlot { Enabled = true, Title = " Map ", MonitorDeviceName = "DISPLAY2", RefreshIntervalSeconds = 30, Bounds = new DesktopWindowBounds(10, 20, 800, 600) }
                 ]
             };
-            using (var form = await Ui.OpenMainWindow(new DesktopServiceSettings { ServerUrl = "http://localhost:9", UpdateBaseUrl = "http://localhost:9" }))
+            using (var form = await Ui.OpenMainWindow(new DesktopServiceSettings { ServerUrl = "http://localhost:9", UpdateBaseUrl = "http://localhost:7" }))
             {
                 // The layout is stored first, so the settings button must carry it over.
                 Ui.Call(form, "SaveMultiScreenLayout", layout);
@@ -45,6 +45,8 @@ public class SettingsAndUpdateCheckTests
             var settings = Ui.Get<DesktopServiceSettings>(reloaded, "_settings");
             Assert.Equal(JsonSerializer.Serialize(layout.Normalized()), JsonSerializer.Serialize(settings.MultiScreenLayout));
             Assert.Equal("dispatch", settings.MultiScreenLayout.ProfileKey);
+            // The update feed has no control; a feed set in the file survives a save from the form.
+            Assert.Equal("http://localhost:7", settings.UpdateBaseUrl);
         });
     }
 
