@@ -75,9 +75,10 @@ public static class DesktopBrowserPolicy
         }
 
         // Relative input is resolved against BaseUrl, so "/admin/profile.php" becomes the full
-        // portal URL.
-        return Uri.TryCreate(url, UriKind.Absolute, out var uri)
-            ? uri
-            : new Uri(new Uri(BaseUrl), url);
+        // portal URL. It is checked first, as in IsInternalUrl, since Mono reads a leading "/" as
+        // an absolute file path.
+        return Uri.TryCreate(url, UriKind.Relative, out _)
+            ? new Uri(new Uri(BaseUrl), url)
+            : new Uri(url);
     }
 }
