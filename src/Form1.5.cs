@@ -333,8 +333,15 @@ public partial class Form1 : Form
         }
 
         openUpdateInstallerToolStripMenuItem.Enabled = btnOpenUpdate.Enabled = false;
+        var downloading = true;
         var progress = new Progress<DesktopDownloadProgress>(report =>
-            txtResponse.Text = $"Downloading update: {report.PercentComplete:0}% ({report.BytesReceived / 1024} KB), {report.EstimatedTimeRemainingText} remaining.");
+        {
+            // Reports are posted to the UI thread and can arrive after the download has ended.
+            if (downloading)
+            {
+                txtResponse.Text = $"Downloading update: {report.PercentComplete:0}% ({report.BytesReceived / 1024} KB), {report.EstimatedTimeRemainingText} remaining.";
+            }
+        });
         try
         {
             ProcessStartInfo start;
@@ -349,12 +356,14 @@ public partial class Form1 : Form
                 start = DesktopUpdateInstaller.CreateInstallerStartInfo(downloaded.FilePath);
             }
 
+            downloading = false;
             Process.Start(start);
             txtResponse.Text = "Update started. PRIVETIX Fleet Desktop is closing so it can be updated.";
             Close();
         }
         catch (Exception ex)
         {
+            downloading = false;
             openUpdateInstallerToolStripMenuItem.Enabled = btnOpenUpdate.Enabled = true;
             if (openBrowserAfter)
             {

@@ -28,6 +28,9 @@ public class ChromiumWebBrowser : Control, IWebBrowser
     {
         _browser = new BrowserHost(this);
         _pending = (address, null);
+        // Like Chromium, a click gives the page the keyboard.
+        SetStyle(ControlStyles.Selectable, true);
+        _addressLabel.MouseDown += (_, _) => Focus();
         Controls.Add(_addressLabel);
     }
 
@@ -67,6 +70,20 @@ public class ChromiumWebBrowser : Control, IWebBrowser
             _pending = null;
             Navigate(pending, null);
         }
+    }
+
+    /// <summary>
+    /// A key pressed in the page goes to the keyboard handler first, as Chromium hands it over;
+    /// true from the handler takes the key.
+    /// </summary>
+    protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+    {
+        var modifiers = ((keyData & Keys.Shift) != 0 ? CefEventFlags.ShiftDown : 0)
+            | ((keyData & Keys.Control) != 0 ? CefEventFlags.ControlDown : 0)
+            | ((keyData & Keys.Alt) != 0 ? CefEventFlags.AltDown : 0);
+        var isKeyboardShortcut = false;
+        return KeyboardHandler?.OnPreKeyEvent(this, _browser, KeyType.RawKeyDown, (int)(keyData & Keys.KeyCode), 0, modifiers, false, ref isKeyboardShortcut) == true
+            || base.ProcessCmdKey(ref msg, keyData);
     }
 
     /// <summary>
