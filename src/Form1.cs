@@ -277,13 +277,13 @@ public partial class Form1 : Form
             UpdatePath = _settings.UpdatePath,
             RememberLastUsername = _settings.RememberLastUsername,
             LastUsername = _settings.LastUsername,
-            FuelReceiptScannerName = SelectedScannerName(cboScannerDevices),
+            FuelReceiptScannerName = SelectedScannerName(cboScannerDevices, _settings.FuelReceiptScannerName),
             FuelReceiptScanMode = SelectedScanMode(cboFuelReceiptScanMode),
             FuelReceiptAutoUpload = chkAutoUploadFuelReceiptScans.Checked,
-            InvoiceReceivingScannerName = SelectedScannerName(cboInvoiceScannerDevices),
+            InvoiceReceivingScannerName = SelectedScannerName(cboInvoiceScannerDevices, _settings.InvoiceReceivingScannerName),
             InvoiceReceivingScanMode = SelectedScanMode(cboInvoiceScanMode),
             InvoiceReceivingAutoUpload = chkAutoUploadInvoiceScans.Checked,
-            DqfDocumentScannerName = SelectedScannerName(cboDqfScannerDevices),
+            DqfDocumentScannerName = SelectedScannerName(cboDqfScannerDevices, _settings.DqfDocumentScannerName),
             DqfDocumentScanMode = SelectedScanMode(cboDqfScanMode),
             DqfDocumentAutoUpload = chkAutoUploadDqfScans.Checked,
             MultiScreenLayout = _settings.MultiScreenLayout
@@ -354,10 +354,17 @@ public partial class Form1 : Form
 
     /// <summary>
     /// Only a DesktopScannerDevice item counts as a selection. Any other item, or no selection, is
-    /// stored as an empty scanner name.
+    /// stored as an empty scanner name. A list with no scanners in it (its panel not opened yet, or
+    /// none found) keeps the saved name, so a save at start or from the settings panel does not
+    /// forget the chosen scanner.
     /// </summary>
-    private static string SelectedScannerName(ComboBox comboBox)
+    private static string SelectedScannerName(ComboBox comboBox, string savedName)
     {
+        if (comboBox.Items.Count == 0)
+        {
+            return savedName;
+        }
+
         return comboBox.SelectedItem is DesktopScannerDevice scanner ? scanner.Name : string.Empty;
     }
 
