@@ -1,7 +1,8 @@
 // Stand-in for the desktop API server and update feed, which are not to be had here. It answers
 // the calls DesktopApiClient makes under <prefix>api/desktop/ and serves the release feed and its
 // files under <prefix>downloads/desktop/, from a plain data folder:
-//   users.json     [{id, name, email, password, role, token}]
+//   users.json     [{id, name, email, password, role, token, notification_preferences?}] (chat
+//                  replies send a user's notification_preferences, else the defaults)
 //   drivers.json   [{id, name, documents: [{id, category, label, item_label}]}]
 //   releases.json  [{channel, version, build_number, title, published_at, release_notes, mandatory,
 //                    installer_url: "files/...", patches: [{patch_url: "files/...", from_version,
@@ -222,6 +223,7 @@ public sealed class DesktopApiStandIn : IDisposable
                     return (200, new DesktopChatThreadsResponse
                     {
                         Ok = true,
+                        NotificationPreferences = user.NotificationPreferences ?? new(),
                         Threads = _threads.Where(thread => thread.Participants.Contains(user.Id))
                             .OrderByDescending(thread => thread.LatestMessageId)
                             .Select(thread => ThreadView(thread, user))
@@ -260,6 +262,7 @@ public sealed class DesktopApiStandIn : IDisposable
                     return (200, new DesktopChatMessagesResponse
                     {
                         Ok = true,
+                        NotificationPreferences = user.NotificationPreferences ?? new(),
                         Messages = thread.Messages.Select(message => message.Message).Where(message => message.Id > ParseInt(fields["after_id"])).ToList()
                     });
                 case "send":
@@ -544,6 +547,9 @@ public sealed record StandInUser
 
     [JsonPropertyName("token")]
     public string Token { get; init; } = string.Empty;
+
+    [JsonPropertyName("notification_preferences")]
+    public DesktopNotificationPreferences? NotificationPreferences { get; init; }
 }
 
 public sealed record StandInDriver
