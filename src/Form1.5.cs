@@ -158,11 +158,13 @@ public partial class Form1 : Form
 
     private void CenterVisibleOverlayPanels()
     {
+        // Panels are centred in the space above the response box, so the two do not overlap.
+        var freeHeight = ClientSize.Height - pnlServerUpdate.Height - 32;
         foreach (var panel in UtilityPanels().Append(pnlLogin).Where(panel => panel.Visible))
         {
             panel.Location = new Point(
                 Math.Max(0, (ClientSize.Width - panel.Width) / 2),
-                Math.Max(mainMenu.Bottom + 12, (ClientSize.Height - panel.Height) / 3));
+                Math.Max(mainMenu.Bottom + 12, (freeHeight - panel.Height) / 2));
         }
     }
 
