@@ -96,7 +96,8 @@ public static class Ui
     }
 
     /// <summary>
-    /// Closes the next message box the app shows and hands back its text.
+    /// Closes the next message box the app shows and hands back the text of its controls (Mono
+    /// paints the message itself, so that is its buttons); empty when no box came.
     /// </summary>
     public static async Task<string> CloseMessageBox(Task showing)
     {
