@@ -79,6 +79,16 @@ public sealed class DesktopBrowserKeyboardHandler : CefSharp.Handler.KeyboardHan
             (Keys.Control | Keys.Shift | Keys.O) or
             (Keys.Control | Keys.Shift | Keys.S) or
             (Keys.Control | Keys.Shift | Keys.V) or
+            (Keys.Control | Keys.Shift | Keys.D) or
+            (Keys.Control | Keys.Shift | Keys.M) or
+            (Keys.Control | Keys.Shift | Keys.R) or
+            (Keys.Control | Keys.Shift | Keys.Home) or
+            (Keys.Control | Keys.Shift | Keys.D1) or
+            (Keys.Control | Keys.Shift | Keys.D2) or
+            (Keys.Control | Keys.Shift | Keys.D3) or
+            (Keys.Control | Keys.Shift | Keys.NumPad1) or
+            (Keys.Control | Keys.Shift | Keys.NumPad2) or
+            (Keys.Control | Keys.Shift | Keys.NumPad3) or
             (Keys.Alt | Keys.Left) or
             (Keys.Alt | Keys.Right);
     }

@@ -141,6 +141,10 @@ public class BrowserAndPanelTests
             Assert.True(keys.OnPreKeyEvent(browser, browser.GetBrowser(), KeyType.RawKeyDown, (int)Keys.H, 0, CefEventFlags.ControlDown, false, ref shortcut));
             Assert.True(shortcut);
             await Ui.Until(() => browser.Address == DesktopBrowserPolicy.HomeUrl);
+
+            // The multi-screen keys are app keys too: Ctrl+Shift+1 asks for slot 1.
+            Assert.True(keys.OnPreKeyEvent(browser, browser.GetBrowser(), KeyType.RawKeyDown, (int)Keys.D1, 0, CefEventFlags.ControlDown | CefEventFlags.ShiftDown, false, ref shortcut));
+            await Ui.Until(() => Ui.Get<TextBox>(form, "txtResponse").Text == "Multi-screen slot 1 is not open.");
         });
     }
 
