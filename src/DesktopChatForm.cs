@@ -7,6 +7,7 @@ namespace TelteZo.Desktop;
 /// </summary>
 public sealed class DesktopChatForm : Form
 {
+    private const string LoadingText = "Loading team chat...";
     private readonly DesktopApiClient _api;
     private readonly ListBox _threadList = new();
     private readonly TextBox _messagesBox = new();
@@ -83,7 +84,7 @@ public sealed class DesktopChatForm : Form
         _statusLabel.ForeColor = Color.DimGray;
         _statusLabel.Location = new Point(12, 482);
         _statusLabel.Size = new Size(780, 22);
-        _statusLabel.Text = "Loading team chat...";
+        _statusLabel.Text = LoadingText;
 
         _refreshTimer.Interval = 5000;
         _refreshTimer.Tick += async (_, _) => await RefreshTickAsync();
@@ -170,7 +171,8 @@ public sealed class DesktopChatForm : Form
             }
             while (_threadsStale);
 
-            if (_threadsFailed)
+            // A loaded list clears the loading text and an earlier load error.
+            if (_threadsFailed || _statusLabel.Text == LoadingText)
             {
                 _threadsFailed = false;
                 _statusLabel.Text = string.Empty;

@@ -134,7 +134,14 @@ public sealed class DesktopMultiScreenManager : IDisposable
             }
             else
             {
+                // A changed slot address is loaded; an unchanged one keeps the window's page.
+                var urlChanged = existing.Slot.Url != resolvedSlot.Slot.Url;
                 existing.ApplyResolvedSlot(resolvedSlot);
+                if (urlChanged)
+                {
+                    existing.LoadInternalUrl(resolvedSlot.Slot.Url);
+                }
+
                 existing.Show();
                 existing.BringToFront();
                 return;

@@ -251,6 +251,7 @@ public partial class Form1 : Form
     private void HideServerUpdateBox()
     {
         pnlServerUpdate.Visible = false;
+        txtResponse.Clear();
     }
 
     private void CloseUtilityOverlay()

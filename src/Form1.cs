@@ -202,6 +202,16 @@ public partial class Form1 : Form
         // This is wired after LoadSettingsToForm so the initial population cannot trigger saves
         // even apart from the _loadingSettings guard.
         WireScannerProfilePersistence();
+        // Every outcome the app reports in the response box is shown there. Wired after the form is
+        // filled, so the start-up text shows nothing by itself; the box empties when it is hidden, so
+        // a report repeated after that shows again.
+        txtResponse.TextChanged += (_, _) =>
+        {
+            if (txtResponse.TextLength > 0)
+            {
+                ShowServerUpdateBox();
+            }
+        };
         UpdateSysopMenuVisibility();
         SetTokenIndicator(false, "No token installed");
         ShowBrowserPanel();

@@ -145,6 +145,13 @@ public class BrowserAndPanelTests
             // The multi-screen keys are app keys too: Ctrl+Shift+1 asks for slot 1.
             Assert.True(keys.OnPreKeyEvent(browser, browser.GetBrowser(), KeyType.RawKeyDown, (int)Keys.D1, 0, CefEventFlags.ControlDown | CefEventFlags.ShiftDown, false, ref shortcut));
             await Ui.Until(() => Ui.Get<TextBox>(form, "txtResponse").Text == "Multi-screen slot 1 is not open.");
+            // The report is shown, and shown again when it is repeated after the box was closed.
+            var box = Ui.Get<Panel>(form, "pnlServerUpdate");
+            Assert.True(box.Visible);
+            Ui.Click(form, "btnCloseServerUpdatePanel");
+            Assert.False(box.Visible);
+            Assert.True(keys.OnPreKeyEvent(browser, browser.GetBrowser(), KeyType.RawKeyDown, (int)Keys.D1, 0, CefEventFlags.ControlDown | CefEventFlags.ShiftDown, false, ref shortcut));
+            await Ui.Until(() => box.Visible);
         });
     }
 

@@ -75,6 +75,15 @@ public class MultiScreenLayoutTests
             Assert.Equal(area, first.Bounds);
             Assert.All(DesktopSettingsStore.Load().MultiScreenLayout.Slots, slot => Assert.Equal(monitor.WorkingArea, slot.Bounds));
 
+            // Save & Open with a new workspace for slot 1 loads it in the window already open.
+            await InDialog(form, dialog =>
+            {
+                Pick(Ui.Get<ComboBox[]>(dialog, "_slotWorkspaceComboBoxes")[0], "Fuel Management");
+                Ui.Click(dialog, "_saveAndOpenButton");
+            });
+            Assert.Same(first, manager.Windows[1]);
+            Assert.Equal(Portal + "fuel_management.php", Browser(first).Address);
+
             var windows = manager.Windows.Values.ToList();
             await InDialog(form, dialog => Ui.Click(dialog, "_closeAllButton"));
             Assert.Empty(manager.Windows);

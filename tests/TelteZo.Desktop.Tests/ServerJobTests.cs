@@ -86,7 +86,9 @@ public class ServerJobTests : IDisposable
             Assert.Equal(welcome, Ui.Get<Label>(form, "lblWelcome").Text);
             Assert.Equal(known, Ui.Get<ToolStripMenuItem>(form, "sysopToolStripMenuItem").Available);
             Assert.Equal(!known, Ui.Get<Panel>(form, "pnlLogin").Visible);
-            Assert.Contains(known ? "Token is valid for " + Sysop : "not recognised", Ui.Get<TextBox>(form, "txtResponse").Text);
+            // A refused token's reason is shown; a token that validates closes the box with the panel.
+            Assert.Equal(!known, Ui.Get<Panel>(form, "pnlServerUpdate").Visible);
+            Assert.Contains(known ? string.Empty : "not recognised", Ui.Get<TextBox>(form, "txtResponse").Text);
         });
     }
 
@@ -100,6 +102,8 @@ public class ServerJobTests : IDisposable
         {
             using var server = new TestServer();
             using var form = await Open(server, Sysop);
+            // The token validated at start, so the response box stays closed.
+            Assert.False(Ui.Get<Panel>(form, "pnlServerUpdate").Visible);
             var item = new DesktopUploadQueueItem { Workflow = workflow };
             var documentId = 0;
             if (workflow == DesktopUploadWorkflow.DqfDocument)

@@ -120,6 +120,7 @@ public class TeamChatTests
             await Ui.Until(() => (threads.SelectedItem as DesktopChatThread)?.Id == yard);
             Assert.Equal(1, threads.SelectedIndex);
             await Ui.Until(() => Ui.Get<TextBox>(chat, "_messagesBox").Text.Contains("] Dana Dispatch: Yard is full"));
+            Assert.Equal(string.Empty, Ui.Get<Label>(chat, "_statusLabel").Text);
             chat.Close();
         });
     }
