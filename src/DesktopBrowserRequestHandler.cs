@@ -23,9 +23,9 @@ public sealed class DesktopBrowserRequestHandler : CefSharp.Handler.RequestHandl
         bool isRedirect)
     {
         var url = request.Url;
-        // Returning false lets CEF load the URL in place; anything else is cancelled here and
-        // handed to the external opener.
-        if (DesktopBrowserPolicy.IsInternalUrl(url))
+        // Returning false lets CEF load the URL in place, as it does for a sub-frame such as an
+        // embedded iframe; any other top-level URL is cancelled here and handed to the external opener.
+        if (!frame.IsMain || DesktopBrowserPolicy.IsInternalUrl(url))
         {
             return false;
         }

@@ -28,6 +28,6 @@ public sealed record DesktopDownloadProgress(
             : EstimatedTimeRemaining.Value <= TimeSpan.FromSeconds(1)
                 ? "less than 1 second"
                 : EstimatedTimeRemaining.Value.TotalHours >= 1
-                    ? EstimatedTimeRemaining.Value.ToString(@"h\:mm\:ss")
+                    ? $@"{(int)EstimatedTimeRemaining.Value.TotalHours}:{EstimatedTimeRemaining.Value:mm\:ss}"
                     : EstimatedTimeRemaining.Value.ToString(@"m\:ss");
 }

@@ -173,11 +173,12 @@ public sealed class DesktopUploadQueue
 
     public async Task MarkUploadedAsync(string id, string message, int? serverRecordId, CancellationToken cancellationToken)
     {
+        var filePath = string.Empty;
         await UpdateItemAsync(id, item =>
         {
-            // The queued copy is deleted inside the update delegate, before the manifest is saved.
-            // If the save then throws, the item stays active but its file is gone.
-            TryDelete(item.FilePath);
+            // The queued copy is deleted only once the manifest is saved, so a failed save leaves
+            // the item active with its file still there to retry.
+            filePath = item.FilePath;
             return item with
             {
                 Status = DesktopUploadQueueStatus.Uploaded,
@@ -189,6 +190,7 @@ public sealed class DesktopUploadQueue
                 ServerRecordId = serverRecordId
             };
         }, cancellationToken);
+        TryDelete(filePath);
     }
 
     public async Task ClearActiveAsync(DesktopUploadWorkflow workflow, bool deleteFiles, CancellationToken cancellationToken)
@@ -297,13 +299,13 @@ public sealed class DesktopUploadQueue
     {
         Directory.CreateDirectory(_rootPath);
         // Before writing, rows are ordered so that active (pending or failed) items come first,
-        // newest first within each group, and only 500 rows are kept. With 480 active and 40
-        // uploaded items, the 20 oldest uploaded rows are dropped. Files belonging to dropped rows
-        // are not deleted here.
+        // newest first within each group. Every active row is kept, and uploaded rows only while
+        // there are fewer than 500 rows. With 480 active and 40 uploaded items, the 20 oldest
+        // uploaded rows are dropped; their files were already deleted when they were uploaded.
         var pruned = items
             .OrderByDescending(item => item.IsActive)
             .ThenByDescending(item => item.CreatedAt)
-            .Take(500)
+            .Take(Math.Max(500, items.Count(item => item.IsActive)))
             .ToList();
 
         // The manifest is written to a sibling temp file and then moved over queue.json. A crash

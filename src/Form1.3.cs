@@ -357,9 +357,10 @@ public partial class Form1 : Form
         try
         {
             // This list is shared with the diagnostics view, which falls back to it when
-            // enumeration fails. If GetDevicesAsync throws after Clear, the list stays empty.
+            // enumeration fails, so it is replaced only once GetDevicesAsync has returned.
+            var devices = await _scannerService.GetDevicesAsync(CancellationToken.None);
             _scannerDevices.Clear();
-            _scannerDevices.AddRange(await _scannerService.GetDevicesAsync(CancellationToken.None));
+            _scannerDevices.AddRange(devices);
             cboScannerDevices.Items.Clear();
 
             foreach (var device in _scannerDevices)

@@ -52,7 +52,7 @@ public sealed record DesktopServiceSettings
     public Uri EffectiveUpdateBaseUri()
     {
         var source = (string.IsNullOrWhiteSpace(UpdateBaseUrl) ? "https://app.teltezo.example" : UpdateBaseUrl.Trim()).TrimEnd('/');
-        var path = string.IsNullOrWhiteSpace(UpdatePath) ? "/desktop" : UpdatePath.Trim();
+        var path = string.IsNullOrWhiteSpace(UpdatePath) ? "/downloads/desktop" : UpdatePath.Trim();
         path = "/" + path.Trim('/');
         return new Uri(source + path + "/", UriKind.Absolute);
     }

@@ -40,6 +40,10 @@ public class BrowserAndPanelTests
             var browser = await Browser(form);
             var response = Ui.Get<TextBox>(form, "txtResponse");
 
+            // An outside iframe in a portal page loads in place and opens nothing.
+            Assert.False(((IRequestHandler)browser.RequestHandler!).OnBeforeBrowse(browser, browser.GetBrowser(), new Frame(false), new Request(Outside + "/frame"), false, false));
+            Assert.DoesNotContain(Outside, response.Text);
+
             browser.Load(Outside);
             Assert.Equal(DesktopBrowserPolicy.HomeUrl, browser.Address);
             Assert.Contains(Outside, response.Text);

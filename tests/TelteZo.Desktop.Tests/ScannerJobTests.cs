@@ -123,6 +123,32 @@ public class ScannerJobTests
     }
 
     [Fact]
+    public void PagesQueuedOfflineAreAllKeptPastFiveHundred()
+    {
+        Ui.Run(async () =>
+        {
+            Reset();
+            var feeder = AddPages("Desk", 1);
+            var queueFolder = Path.Combine(Ui.AppFolder, "UploadQueue");
+            Directory.CreateDirectory(queueFolder);
+            var waiting = Enumerable.Range(0, 500).Select(i => new DesktopUploadQueueItem
+            {
+                Id = "waiting-" + i,
+                FilePath = Directory.GetFiles(feeder)[0],
+                CreatedAt = DateTimeOffset.UtcNow.AddHours(-1).AddSeconds(i)
+            });
+            File.WriteAllText(Path.Combine(queueFolder, "queue.json"), JsonSerializer.Serialize(waiting, new JsonSerializerOptions(JsonSerializerDefaults.Web)));
+
+            using var form = await Ui.OpenMainWindow();
+            await Ui.CallAsync(form, "OpenFuelReceiptsPanelAsync");
+            Assert.Equal("Scanned 1 fuel receipt image.", await Press(form, "btnScanFuelReceipts"));
+            var items = await Queue();
+            Assert.Equal(501, items.Count(item => item.Status == DesktopUploadQueueStatus.Pending));
+            Assert.Contains(items, item => item.Id == "waiting-0");
+        });
+    }
+
+    [Fact]
     public void DiagnosticsReportFiltersRetriesDeletesAndClearsTheQueue()
     {
         Ui.Run(async () =>
