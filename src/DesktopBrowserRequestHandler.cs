@@ -23,8 +23,9 @@ public sealed class DesktopBrowserRequestHandler : CefSharp.Handler.RequestHandl
         bool isRedirect)
     {
         var url = request.Url;
-        // Returning false lets CEF load the URL in place, as it does for a sub-frame such as an
-        // embedded iframe; any other top-level URL is cancelled here and handed to the external opener.
+        // Returning false lets CEF load the URL in place. Sub-frames (an embedded iframe, or a blank
+        // or data document) always load in place; an outside page in the main frame is cancelled
+        // here and handed to the external opener.
         if (!frame.IsMain || DesktopBrowserPolicy.IsInternalUrl(url))
         {
             return false;
