@@ -78,7 +78,7 @@ public sealed record DesktopScreenLayoutProfile(
 
         // Only the first three profile slots become screens; each takes the monitor at its own
         // index, so with two monitors the third slot lands on the primary. SlotNumber is 1-based.
-        var assigned = Slots.Take(3).Select((slot, index) =>
+        var assigned = Slots.Take(DesktopScreenLayout.MaxScreens).Select((slot, index) =>
         {
             var monitor = MonitorForSlot(monitors, index);
             var workspace = DesktopScreenWorkspace.Resolve(slot.WorkspaceKey);

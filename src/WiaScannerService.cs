@@ -28,7 +28,7 @@ public sealed class WiaScannerService
                 devices.Add(new DesktopScannerDevice(deviceId, displayName));
             }
 
-            return (IReadOnlyList<DesktopScannerDevice>)devices;
+            return devices;
         }, cancellationToken);
     }
 
@@ -58,14 +58,14 @@ public sealed class WiaScannerService
                     // These properties are set again before every transfer so each page uses the
                     // chosen source.
                     SetWiaProperty(device.Properties, DocumentHandlingSelectProperty, options.UseDocumentFeeder ? Feeder : Flatbed);
-                    SetWiaProperty(item.Properties, 6146, 1);
+                    SetWiaProperty(item.Properties, DesktopScannerDefaults.WiaCurrentIntentProperty, DesktopScannerDefaults.DefaultColorIntent);
 
                     var safePrefix = string.IsNullOrWhiteSpace(options.FilePrefix)
                         ? "receipt"
                         : new string(options.FilePrefix.Where(ch => char.IsLetterOrDigit(ch) || ch == '-').ToArray());
                     // The GUID keeps names unique when several pages land in the same second.
-                    var raw = $"{safePrefix}-{DateTime.UtcNow:yyyyMMdd-HHmmss}-{Guid.NewGuid():N}-{page:00}.png";
-                    var output = Path.Combine(ScanOutputDirectory(options.FilePrefix), raw);
+                    var fileName = $"{safePrefix}-{DateTime.UtcNow:yyyyMMdd-HHmmss}-{Guid.NewGuid():N}-{page:00}.png";
+                    var output = Path.Combine(ScanOutputDirectory(options.FilePrefix), fileName);
                     var image = item.Transfer(PngFormat);
                     image.SaveFile(output);
                     var normalized = NormalizeScanFileToJpeg(output);
@@ -83,7 +83,7 @@ public sealed class WiaScannerService
             if (images.Count == 0)
                 throw new InvalidOperationException("No receipt images were scanned.");
 
-            return (IReadOnlyList<DesktopScannedImage>)images;
+            return images;
         }, cancellationToken);
     }
 
