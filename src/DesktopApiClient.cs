@@ -159,7 +159,7 @@ public sealed class DesktopApiClient
     {
         // The thread and after-id parameters are appended with '&', so this expects ChatUri to
         // return a URI that already has a query string. Negative ids are sent as 0.
-        var uri = new Uri(_settings.ChatUri("messages")?.ToString()
+        var uri = new Uri(_settings.ChatUri("messages").ToString()
             + "&thread_id=" + Math.Max(0, threadId)
             + "&after_id=" + Math.Max(0, afterId));
         using var request = new HttpRequestMessage(HttpMethod.Get, uri);

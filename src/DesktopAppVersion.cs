@@ -6,9 +6,9 @@ public static class DesktopAppVersion
 {
     public static string CurrentVersion()
     {
-        var assembly = System.Reflection.Assembly.GetExecutingAssembly();
+        var assembly = Assembly.GetExecutingAssembly();
         var informationalVersion = assembly
-            .GetCustomAttribute<System.Reflection.AssemblyInformationalVersionAttribute>()?
+            .GetCustomAttribute<AssemblyInformationalVersionAttribute>()?
             .InformationalVersion;
         if (!string.IsNullOrWhiteSpace(informationalVersion))
         {
@@ -27,7 +27,7 @@ public static class DesktopAppVersion
 
     public static int CurrentBuild()
     {
-        var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+        var version = Assembly.GetExecutingAssembly().GetName().Version;
         // Revision is -1 when the version has fewer than four parts, so that case and a missing
         // version both give 0.
         return version == null || version.Revision < 0 ? 0 : version.Revision;

@@ -176,7 +176,7 @@ public partial class Form1 : Form
 
     private void SetTokenBusy(string statusText)
     {
-        lblLoginLight.BackColor = System.Drawing.Color.Goldenrod;
+        lblLoginLight.BackColor = Color.Goldenrod;
         lblStatus.Text = statusText;
     }
 
@@ -676,7 +676,7 @@ public partial class Form1 : Form
         catch
         {
             uploadQueueStatusToolStripLabel.Text = "Queue: Check failed";
-            uploadQueueStatusToolStripLabel.ForeColor = System.Drawing.Color.Firebrick;
+            uploadQueueStatusToolStripLabel.ForeColor = Color.Firebrick;
         }
     }
 
@@ -686,10 +686,10 @@ public partial class Form1 : Form
         // The colour uses the most urgent state: any failed item shows red, otherwise any pending
         // item shows gold, otherwise teal.
         uploadQueueStatusToolStripLabel.ForeColor = history.Any(item => item.Status == DesktopUploadQueueStatus.Failed)
-            ? System.Drawing.Color.Firebrick
+            ? Color.Firebrick
             : history.Any(item => item.Status == DesktopUploadQueueStatus.Pending)
-                ? System.Drawing.Color.DarkGoldenrod
-                : System.Drawing.Color.FromArgb(15, 118, 110);
+                ? Color.DarkGoldenrod
+                : Color.FromArgb(15, 118, 110);
     }
 
     private static string FormatUploadQueueSummary(IEnumerable<DesktopUploadQueueItem> items)
