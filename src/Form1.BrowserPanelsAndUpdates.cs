@@ -280,10 +280,10 @@ public partial class Form1 : Form
 
     /// <summary>
     /// The start-up check passes false for both flags and stays silent: it only enables the install
-    /// commands. A user check reports an available update (automatic) and also reports "current"
-    /// and any error (manual).
+    /// commands. A user check reports an available update (reportAvailableUpdate) and also reports
+    /// "current" and any error (manual).
     /// </summary>
-    private async Task CheckForUpdatesAsync(bool automatic, bool manual)
+    private async Task CheckForUpdatesAsync(bool reportAvailableUpdate, bool manual)
     {
         var currentVersion = DesktopAppVersion.CurrentVersion();
         var currentBuild = DesktopAppVersion.CurrentBuild();
@@ -299,7 +299,7 @@ public partial class Form1 : Form
             _lastPatch = _lastUpdate?.BestPatchFor(currentVersion, currentBuild);
             _lastUpdateMandatory = result.Mandatory;
             openUpdateInstallerToolStripMenuItem.Enabled = btnOpenUpdate.Enabled = _lastUpdate is not null;
-            if (manual || (automatic && _lastUpdate is not null))
+            if (manual || (reportAvailableUpdate && _lastUpdate is not null))
             {
                 txtResponse.Text = _lastUpdate is null
                     ? $"{result.Message} Version {currentVersion} build {currentBuild}."

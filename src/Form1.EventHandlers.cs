@@ -428,7 +428,7 @@ public partial class Form1 : Form
                 openCurrentPageExternallyToolStripMenuItem_Click(this, EventArgs.Empty);
                 return true;
             case Keys.Control | Keys.U:
-                _ = CheckForUpdatesAsync(automatic: true, manual: true);
+                _ = CheckForUpdatesAsync(reportAvailableUpdate: true, manual: true);
                 return true;
             case Keys.Control | Keys.Oemcomma:
                 ShowServerSettingsPanel();

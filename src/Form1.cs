@@ -228,7 +228,7 @@ public partial class Form1 : Form
             await ValidateInstalledTokenAsync(userInitiated: false);
             await UpdateChatAwarenessAsync(allowNotify: false);
             chatPollTimer.Start();
-            await CheckForUpdatesAsync(automatic: false, manual: false);
+            await CheckForUpdatesAsync(reportAvailableUpdate: false, manual: false);
             // The saved multi-screen layout opens last, after token validation and the update
             // check, so extra windows appear once the main session state is known.
             OpenSavedMultiScreenLayout(true);
@@ -419,12 +419,12 @@ public partial class Form1 : Form
     {
         // The settings button and the menu item run an identical user-initiated check. This
         // differs from the silent startup check, which passes false for both flags.
-        await CheckForUpdatesAsync(automatic: true, manual: true);
+        await CheckForUpdatesAsync(reportAvailableUpdate: true, manual: true);
     }
 
     private async void checkUpdatesToolStripMenuItem_Click(object? sender, EventArgs e)
     {
-        await CheckForUpdatesAsync(automatic: true, manual: true);
+        await CheckForUpdatesAsync(reportAvailableUpdate: true, manual: true);
     }
 
     private void homeToolStripMenuItem_Click(object? sender, EventArgs e)

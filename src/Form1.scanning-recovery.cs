@@ -185,10 +185,9 @@ public partial class Form1
 
         try
         {
-            await _uploadQueue.DeleteAsync(selected.Id, true, CancellationToken.None);
+            await _uploadQueue.DeleteAsync(selected.Id, deleteFile: true, CancellationToken.None);
             txtResponse.Text = "Deleted queue item: " + selected.FileName;
-            // Deletion passes true as its second argument; both queue views reload afterwards so
-            // the tabs and the diagnostics list agree.
+            // Both queue views reload afterwards so the tabs and the diagnostics list agree.
             await ReloadUploadQueuesAsync();
             await RefreshScannerDiagnosticsAsync();
         }
